@@ -71,8 +71,8 @@ namespace JALMENO.MCP.Service.AB.Config
             // This default only ensures the out parameter is assigned. Every case overwrites it,
             // and the default branch throws.
             valueType = ValueType.Int;
-            // Type codes are matched case-insensitively, so "r" and "R" both build a REAL tag.
-            switch (varType.ToUpper())
+            // Type codes are trimmed and matched case-insensitively, so " r" and "R" both build a REAL tag.
+            switch (varType.Trim().ToUpper())
             {
                 case "X"://0x0001 bit
                     if (dataCount == 1)
