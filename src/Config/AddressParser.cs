@@ -187,8 +187,8 @@ namespace JALMENO.MCP.Service.AB.Config
         /// <summary>
         /// 根据一个字符串构建Type
         /// </summary>
-        /// <param name="arry">是否是数组</param>
-        static Type GetStructType(string opcAddress, string typeAssembly, bool arry = false)
+        /// <param name="isArray">是否是数组</param>
+        static Type GetStructType(string opcAddress, string typeAssembly, bool isArray = false)
         {
             #region 数据结构
             if (string.IsNullOrWhiteSpace(typeAssembly))
@@ -204,17 +204,17 @@ namespace JALMENO.MCP.Service.AB.Config
                 throw new Exception($"项【{opcAddress}】的StructType或MapperType字段配置有误，格式为：xxx.dll, xxx.className");
             }
 
-            var dll = arr[0]; var cl = arr[1];
+            var dll = arr[0]; var className = arr[1];
             // LoadFrom resolves a relative path against the current working directory.
             var assembly = Assembly.LoadFrom(dll.Trim());
             // An instance is created only to obtain its Type, so the class needs a public
             // parameterless constructor. If the class name is not found, CreateInstance returns
             // null and GetType then throws.
-            var objectTest = assembly.CreateInstance(cl.Trim());
+            var instance = assembly.CreateInstance(className.Trim());
 
-            var type = objectTest.GetType();
+            var type = instance.GetType();
 
-            if (arry)
+            if (isArray)
             {
                 type = type.MakeArrayType();
             }
