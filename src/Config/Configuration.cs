@@ -71,12 +71,12 @@ namespace JALMENO.MCP.Service.AB.Config
             if (node != null)
             {
                 // IP has no default, so a missing IP attribute throws here.
-                IP = node.Attributes["IP"].Value.ToString();
+                IP = node.Attributes["IP"].Value;
                 // Defaults are port 44818, ControlLogix, ab_eip, path "1,0" and update rate 0.
                 // Enum names are parsed case-insensitively.
                 Port = node.Attributes["Port"] == null ? 44818 : Convert.ToInt32(node.Attributes["Port"].Value);
                 PlcType = node.Attributes["PlcType"] == null ? PlcType.ControlLogix : (PlcType)Enum.Parse(typeof(PlcType), node.Attributes["PlcType"].Value, true);
-                Protocol = node.Attributes["Protocol"] == null ? Protocol.ab_eip : (libplctag.Protocol)Enum.Parse(typeof(libplctag.Protocol), node.Attributes["Protocol"].Value, true);
+                Protocol = node.Attributes["Protocol"] == null ? Protocol.ab_eip : (Protocol)Enum.Parse(typeof(Protocol), node.Attributes["Protocol"].Value, true);
                 Path = node.Attributes["Path"] == null ? "1,0" : node.Attributes["Path"].Value;
                 UpdateRate = node.Attributes["UpdateRate"] == null ? 0 : Convert.ToInt32(node.Attributes["UpdateRate"].Value);
             }
@@ -101,8 +101,8 @@ namespace JALMENO.MCP.Service.AB.Config
                     var opcItemName = itemNode.Attributes["OPCItemName"].Value;
                     try
                     {
-                        var structType = itemNode.Attributes["StructType"] == null ? string.Empty : itemNode.Attributes["StructType"].Value.ToString();
-                        var mapperType = itemNode.Attributes["MapperType"] == null ? string.Empty : itemNode.Attributes["MapperType"].Value.ToString();
+                        var structType = itemNode.Attributes["StructType"] == null ? string.Empty : itemNode.Attributes["StructType"].Value;
+                        var mapperType = itemNode.Attributes["MapperType"] == null ? string.Empty : itemNode.Attributes["MapperType"].Value;
                         var opcitem = AddressParser.Parse(opcItemName, structType, mapperType);
                         opcitem.ItemName = itemNode.Attributes["ItemName"].Value;
                         // Any ItemType other than READ, in any case, becomes WRITE. A missing
